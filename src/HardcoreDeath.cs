@@ -1,5 +1,4 @@
 using BepInEx;
-using Jotunn.Configs;
 using Jotunn.Utils;
 using Jotunn;
 using HarmonyLib;
