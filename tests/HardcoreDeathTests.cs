@@ -165,7 +165,7 @@ namespace HardcoreDeath.Tests
             new FejdStartup().Start();
             Assert.True(player.IsDead());
 
-            EnterWorld(30);
+            EnterWorld(80);
             Configs.EnableMod.Value = true;
             Player other = new Player { m_playerName = "Astrid" };
             FinalBlow(other);
