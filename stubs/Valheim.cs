@@ -1,6 +1,7 @@
 // Stand-in for Valheim's own classes (the game's assembly, publicized as mods compile against it):
 // only the members the mod, the tests and the example call. SaveSystem works on real files in s_savePath.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -72,7 +73,7 @@ public class SEMan
     public static readonly int s_statusEffectBurning = "Burning".GetHashCode();
     public static readonly int s_statusEffectPoison = "Poison".GetHashCode();
     public static readonly int s_statusEffectFrost = "Frost".GetHashCode();
-    private readonly System.Collections.Generic.HashSet<int> m_statusEffects = new System.Collections.Generic.HashSet<int>();
+    private readonly HashSet<int> m_statusEffects = new HashSet<int>();
 
     public void AddStatusEffect(int nameHash)
     {
