@@ -4,7 +4,7 @@ using System.Linq;
 namespace HardcoreDeath
 {
     /*
-     * Note that I didn't just put the pair <(description, ConfigurationManager.inAttributes)> to each ConfigEntry since I want to provide the locations in which I bound each ConfigEntry using SetupConfigs();
+     * Note that I didn't just put the pair <(description, ConfigurationManagerAttributes)> to each ConfigEntry since I want to provide the locations in which I bound each ConfigEntry using SetupConfigs();
      */
     public static class Configs
     {
