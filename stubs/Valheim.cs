@@ -85,7 +85,7 @@ public class SEMan
         return m_statusEffects.Contains(nameHash);
     }
 
-    public bool RemoveStatusEffect(int nameHash, bool quiet = false)
+    public bool RemoveStatusEffect(int nameHash)
     {
         return m_statusEffects.Remove(nameHash);
     }
@@ -119,7 +119,7 @@ public class Game
     public static Game instance;
 
     // Leaves the world; the game's scene goes with it
-    public void Logout(bool save = true, bool changeToStartScene = true)
+    public void Logout(bool save, bool changeToStartScene)
     {
         instance = null;
         ZNetScene.instance = null;
